@@ -19,7 +19,7 @@ namespace BrilaLio
             this.DownloadLevelNeedLogin = false;
             // Requests run one at a time for this site.
             this.OverrideMaxParallel = 1;
-            this.Proxy = ProxyMode.NoProxy;
+            this.Proxy = ProxyMode.EmptyProxy;
             this.ReplaceFilename = false;
         }
 

@@ -11,7 +11,7 @@ namespace HsbSitez {
             CrawlLevelNeedLogin = false;
             DownloadLevelNeedLogin = false;
             OverrideMaxParallel = 0;
-            Proxy = ProxyMode.Default;
+            Proxy = ProxyMode.IEProxy;
             ReplaceFilename = false;
         }
 

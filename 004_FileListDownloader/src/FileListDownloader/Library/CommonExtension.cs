@@ -19,7 +19,8 @@ namespace FileListDownloader.Library
         public static TKey KeyByIndex<TKey, TValue>(this Dictionary<TKey, TValue> dict, int idx)
         {
             Type type = typeof(Dictionary<TKey, TValue>);
-            FieldInfo fi = type.GetField("entries", BindingFlags.Instance | BindingFlags.NonPublic);
+            FieldInfo fi = type.GetField("entries", BindingFlags.Instance | BindingFlags.NonPublic)
+                ?? type.GetField("_entries", BindingFlags.Instance | BindingFlags.NonPublic);
             if (fi != null)
             {
                 object entries = fi.GetValue(dict);

@@ -109,7 +109,7 @@ namespace FileListDownloader.Library
 
             while (i != -1)
             {
-                int k = tagData.IndexOf(endTag, i);
+                int k = tagData.IndexOf(endTag, i + startTag.Length);
 
                 if (k != -1)
                     result.Add(tagData.Substring(i + startTag.Length, k - i - startTag.Length));
@@ -197,7 +197,7 @@ namespace FileListDownloader.Library
         protected static int GetEndCharFromPosition(string pageData, int position, char startCh, char endCh, bool insideQuote)
         {
             int start = 0;
-            int count = 2;
+            int count = 1;
 
             start = position;
 

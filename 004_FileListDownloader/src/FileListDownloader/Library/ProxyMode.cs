@@ -28,6 +28,14 @@ namespace FileListDownloader.Library
         /// <summary>
         /// An extra value with no documented meaning, listed after the four proxy choices.
         /// </summary>
-        Null
+        Null,
+        /// <summary>
+        /// Set by RealityLapsePlugin; nothing in the project reads it.
+        /// </summary>
+        All,
+        /// <summary>
+        /// Set by AnimeAccessPlugin; nothing in the project reads it.
+        /// </summary>
+        FireAndForget
     }
 }
