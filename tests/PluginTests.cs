@@ -161,6 +161,7 @@ namespace FileListDownloader.Tests
             List<DownloadDetail> links = Level(new HsbSitez.HsbSitez(), string.Format(box, "A", 10, 20) + string.Format(box, "B", 40, 30), 0, null);
             Assert.Equal(new[] { "http://m/A2", "http://m/A1", "http://m/B1", "http://m/B2" }, links.ConvertAll(l => l.UrlDetail).ToArray());
             Assert.Equal(new[] { true, false, true, false }, links.ConvertAll(l => l.SelectedDownload).ToArray());
+            Assert.Equal("http://m/B1", links[2].UrlDownload);
             Assert.Equal("B", links[2].Title);
             Assert.Equal(40f, links[2].Size);
         }

@@ -51,7 +51,7 @@ namespace HsbSitez {
                             CurrentUrl = currentUrl,
                             Title = title,
                             UrlDetail = url,
-                            UrlDownload = "",
+                            UrlDownload = url,
                             Size = size,
                             Crawl = false,
                             SelectedDownload = false
