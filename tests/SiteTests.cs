@@ -41,7 +41,8 @@ namespace FileListDownloader.Tests
 
         public void Dispose()
         {
-            site.Kill();
+            if (!site.HasExited)
+                site.Kill();
         }
     }
 
