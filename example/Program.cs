@@ -97,12 +97,12 @@ namespace FileListDownloader.Example
                 string reason;
                 int state;
                 entries = plugin.GetLevel(url, parent, client.GetPage(url, Cookies(user)), level, out lastActivity, out reason, out state);
+                if (user != null && state == 1 && LogIn(user))
+                    entries = plugin.GetLevel(url, parent, client.GetPage(url, user.CookieContainer), level, out lastActivity, out reason, out state);
                 if (user != null)
                 {
                     user.LastActivity = lastActivity;
                     user.ReasonDebug = reason;
-                    if (state == 1 && LogIn(user))
-                        entries = plugin.GetLevel(url, parent, client.GetPage(url, user.CookieContainer), level, out lastActivity, out reason, out state);
                 }
                 if (!string.IsNullOrEmpty(reason))
                     Console.WriteLine("{0}{1}: {2}", Indent(level), url, reason);
