@@ -183,10 +183,14 @@ namespace FileListDownloader.Tests
             Assert.Null(logins[-1]);
             Assert.Equal("a", logins.GetUserForCrawl(plugin, 5).Username);
             Assert.Same(users["a"].CookieContainer, logins.GetUserCookieForCrawl(plugin, 0));
-            logins.Remove(2);
-            logins.Remove(users["a"]);
-            Assert.Equal(1, logins.Count);
-            Assert.True(users.ContainsKey("b"));
+            logins.Remove(0);
+            Assert.Equal("b", logins[0].Username);
+            Assert.Equal("b", logins.GetUserForCrawl(plugin, 0).Username);
+            Assert.Equal("b", logins.GetUserForDownload(plugin).Username);
+            logins.Remove(0);
+            Assert.False(users.ContainsKey("b"));
+            logins.Remove(users["c"]);
+            Assert.Equal(0, logins.Count);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
+using System.Linq;
 
 namespace FileListDownloader.Library
 {
@@ -18,20 +18,7 @@ namespace FileListDownloader.Library
 
         public static TKey KeyByIndex<TKey, TValue>(this Dictionary<TKey, TValue> dict, int idx)
         {
-            Type type = typeof(Dictionary<TKey, TValue>);
-            FieldInfo fi = type.GetField("entries", BindingFlags.Instance | BindingFlags.NonPublic)
-                ?? type.GetField("_entries", BindingFlags.Instance | BindingFlags.NonPublic);
-            if (fi != null)
-            {
-                object entries = fi.GetValue(dict);
-                object entry = ((Array)entries).GetValue(idx);
-                return (TKey)entry.GetType().GetField("key", BindingFlags.Instance | BindingFlags.Public).GetValue(entry);
-            }
-            else
-            {
-                fi = type.GetField("keySlots", BindingFlags.Instance | BindingFlags.NonPublic);
-                return (TKey)((Array)fi.GetValue(dict)).GetValue(idx);
-            }
+            return dict.Keys.ElementAt(idx);
         }
     }
 }
