@@ -95,12 +95,15 @@ namespace FileListDownloader.Tests
             Assert.False(Directory.Exists(folder));
         }
 
-        private DownloadClient Download(string url, string file, int start, EventHandler<DownloadStatusEventArgs> error)
+        private DownloadClient Download(string url, string file, int start, EventHandler<DownloadStatusEventArgs> error,
+            bool replaceFilename, EventHandler<ProgressChangedEventArgs> progress)
         {
             DownloadClient download = new DownloadClient(null, null, null, url, file, start, null);
             download.Proxy = new WebProxy(site.Proxy);
             download.Directory = folder;
+            download.ReplaceFilename = replaceFilename;
             download.Error += error;
+            download.ProgressChanged += progress;
             ManualResetEvent done = new ManualResetEvent(false);
             download.Complete += delegate { done.Set(); };
             download.Start();
@@ -114,15 +117,26 @@ namespace FileListDownloader.Tests
             string url = "http://www.hsbsitez.com/mirror2/Hsb_Alpha.zip";
             string file = Path.Combine(folder, "a.zip");
             bool error = false;
-            DownloadClient whole = Download(url, file, 0, delegate { error = true; });
+            DownloadClient whole = Download(url, file, 0, delegate { error = true; }, false, null);
             Assert.False(error || whole.IsError);
             Assert.Equal(Served(url), File.ReadAllBytes(file));
 
             File.WriteAllBytes(file, new byte[] { (byte)'H', (byte)'s' });
-            Download(url, file, 2, null);
+            List<int> reports = new List<int>();
+            ManualResetEvent full = new ManualResetEvent(false);
+            Download(url, file, 2, null, false, delegate(object sender, ProgressChangedEventArgs e)
+            {
+                lock (reports) reports.Add(e.Progress);
+                if (e.Progress == 100) full.Set();
+            });
             Assert.Equal(Served(url), File.ReadAllBytes(file));
+            Assert.True(full.WaitOne(30000));
+            lock (reports) Assert.True(reports.TrueForAll(p => p <= 100));
 
-            DownloadClient missing = Download(url + ".missing", file + ".missing", 0, delegate { error = true; });
+            Download(url, Path.Combine(folder, "given.zip"), 0, null, true, null);
+            Assert.Equal(Served(url), File.ReadAllBytes(Path.Combine(folder, "Hsb_Alpha.zip")));
+
+            DownloadClient missing = Download(url + ".missing", file + ".missing", 0, delegate { error = true; }, false, null);
             Assert.True(error && missing.IsError && missing.IsCompleted);
         }
 

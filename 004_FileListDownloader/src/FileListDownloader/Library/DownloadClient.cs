@@ -253,13 +253,14 @@ namespace FileListDownloader.Library
                 
                 //实例化文件流        
                 string Path = args[2].ToString();
-                // When the flag is set, the file name is taken from the final response URI, after
-                // any redirects; an empty result falls back to the given path.
+                // When the flag is set, the given path's file name is replaced with the one from the
+                // final response URI, after any redirects, in the same folder; an empty name keeps
+                // the given path.
                 if ((bool)args[7] && !string.IsNullOrEmpty(httpResponse.ResponseUri.ToString()))
                 {
-                    Path = System.IO.Path.GetFileName(httpResponse.ResponseUri.ToString());
-                    if (string.IsNullOrEmpty(Path))
-                        Path = args[2].ToString();
+                    string name = System.IO.Path.GetFileName(httpResponse.ResponseUri.ToString());
+                    if (!string.IsNullOrEmpty(name))
+                        Path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), name);
                 }
 
                 //目录
@@ -288,15 +289,15 @@ namespace FileListDownloader.Library
                 byte[] buffer = new byte[102400*4]; 
 
 
-               // Progress divides the whole file length on disk by the remaining length from the
-               // response; resuming at 500 of 1,000 bytes gives 500 remaining and reports 200% on
-               // the first chunk. A server sending no length gives -1, producing negative values.
+               // Progress divides the file length on disk by the whole file's length, the start
+               // offset plus the remaining length from the response. A server sending no length
+               // gives -1, producing wrong values.
                while ((realLength = httpStream.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     //写入到本地文件内
                     stream.Write(buffer, 0, realLength);
                    //计算进度并更新界面
-                    _backgroundWorker.ReportProgress(Convert.ToInt32(stream.Length * 100 / totalLength));
+                    _backgroundWorker.ReportProgress(Convert.ToInt32(stream.Length * 100 / (totalLength + (int)args[3])));
                     //判断是否取消任务
                     if (_backgroundWorker.CancellationPending)
                     {
