@@ -148,6 +148,7 @@ namespace FileListDownloader.Example
                 Console.WriteLine("{0}  {1}%", Indent(level), e.Progress);
             };
             download.Complete += delegate { done.Set(); };
+            download.Error += delegate { done.Set(); };
             download.Start();
             done.WaitOne();
 

@@ -22,10 +22,14 @@ namespace FileListDownloader.Tests
         {
             string page = "<p><div class=\"box\"><div>a</div>b</div><div>c</div></p>";
             Assert.Equal(new[] { "<div class=\"box\"><div>a</div>b</div>" }, TextUtil.GetTagWithAttributeContent(page, "box").ToArray());
+            page = "<div class=\"box\"><div><div>a</div></div><div>b</div></div>c";
+            Assert.Equal(new[] { page.Substring(0, page.Length - 1) }, TextUtil.GetTagWithAttributeContent(page, "box").ToArray());
+            Assert.Empty(TextUtil.GetTagWithAttributeContent("<div class=\"box\"><div>a</div>b<p>c</p>", "box"));
             Assert.Equal(new[] { "<a href=\"1\">x</a>", "<a href=\"2\">y</a>" },
                 TextUtil.GetTagWithAttribute("<a href=\"1\">x</a> <a href=\"2\">y</a>", "a href=").ToArray());
             Assert.Equal(new[] { "1", "2" }, TextUtil.GetTagContentFromEnd("(1 MB) and (2 MB)", "(", " MB)").ToArray());
             Assert.Equal(new[] { "1", "2" }, TextUtil.GetTagContentFromStart("<b>1</b><b>2</b><b>3", "<b>", "</b>").ToArray());
+            Assert.Equal(new[] { "x", "y" }, TextUtil.GetTagContentFromStart("a=\"x\" b=\"y\"", "=\"", "\"").ToArray());
             Assert.Equal(new[] { "u", "v" }, TextUtil.GetAttributeContentWithAttribute("href=\"u\" href=\"v\" href=\"", "href=\"", "\"").ToArray());
             Assert.Equal("x y", TextUtil.StripHtml(" <b class=\"c\">x</b> <i\n>y</i> "));
         }
@@ -35,6 +39,7 @@ namespace FileListDownloader.Tests
         {
             Assert.Equal("hi", HtmlUtil.GetTagContentFromStart("x<b>hi</b>", "<b>", "</b>"));
             Assert.Equal("", HtmlUtil.GetTagContentFromStart("x<b>hi", "<b>", "</b>"));
+            Assert.Equal("x", HtmlUtil.GetTagContentFromStart("a=\"x\"", "=\"", "\""));
             Assert.Equal("c", HtmlUtil.GetTagContentFromEnd("<b>a<b>c</b>", "<b>", "</b>"));
             Assert.Equal(new[] { "<a class=\"k\" href=\"1\">" }, HtmlUtil.GetTagWithAttributeContent("<p><a class=\"k\" href=\"1\">x</a>", "k").ToArray());
             Assert.Equal(new[] { "<img src=\"a\">" }, HtmlUtil.GetTagWithAttribute("<p><img src=\"a\"></p>", "src").ToArray());

@@ -93,6 +93,11 @@ namespace FileListDownloader.Tests
             Assert.Equal("A1", link.Directory);
             Assert.Equal("Show 01", link.Title);
             Assert.Empty(Level(plugin, page, 2, null));
+            foreach (string view in new[] { "/view/A1", "http://www.anime-access.com/view/A1" })
+                Assert.Equal("A1", Assert.Single(Level(plugin, page, 2, new DownloadDetail { UrlDetail = view })).Directory);
+            System.Collections.Specialized.NameValueCollection form = System.Web.HttpUtility.ParseQueryString(plugin.GetLoginPostString("", "a&b", "p+q=%"));
+            Assert.Equal("a&b", form["username"]);
+            Assert.Equal("p+q=%", form["password"]);
         }
 
         [Theory]
@@ -145,11 +150,12 @@ namespace FileListDownloader.Tests
             Assert.Equal("Two", rows[1].Title);
             Assert.Equal("http://brilalio.info/animeDownload/download/1/One", plugin.GetAbsoluteUrl(1, rows[0].UrlDetail, rows[0]));
 
-            DownloadDetail link = Assert.Single(Level(plugin,
+            List<DownloadDetail> links = Level(plugin,
                 "<div class=\"content_text\">x</div><div class=\"content_text\"><center><b>One 01</b></center>" +
-                "<a href=\"/animeDownload/files/a b[1].mkv\">[Click here to download]</a></div>", 1, rows[0]));
-            Assert.Equal("/animeDownload/files/a+b%5b1%5d.mkv", link.UrlDownload);
-            Assert.Equal("One", link.Title);
+                "<a href=\"/animeDownload/files/a b[1].mkv\">[Click here to download]</a></div>" +
+                "<div class=\"content_text\"> <a href=\"/animeDownload/files/a%20b.mkv\">[Click here to download]</a></div>", 1, rows[0]);
+            Assert.Equal(new[] { "/animeDownload/files/a%20b%5B1%5D.mkv", "/animeDownload/files/a%20b.mkv" }, links.ConvertAll(l => l.UrlDownload).ToArray());
+            Assert.Equal("One", links[0].Title);
         }
 
         [Fact]
@@ -159,6 +165,8 @@ namespace FileListDownloader.Tests
                 "<b>Original Url: </b> \t&nbsp; http://m/{0}1<BR><b>Filesize: </b>  \t&nbsp; &nbsp; &nbsp;  &nbsp;  &nbsp;{1} M.B.<BR>" +
                 "<b>Original Url: </b> \t&nbsp; http://m/{0}2<BR><b>Filesize: </b>  \t&nbsp; &nbsp; &nbsp;  &nbsp;  &nbsp;{2} M.B.<BR></div>";
             List<DownloadDetail> links = Level(new HsbSitez.HsbSitez(), string.Format(box, "A", 10, 20) + string.Format(box, "B", 40, 30), 0, null);
+            List<DownloadDetail> unsized = Level(new HsbSitez.HsbSitez(), string.Format(box, "C", 50, 60).Replace("60 M.B.", "?"), 0, null);
+            Assert.Equal(new[] { 50f, 0f }, unsized.ConvertAll(l => l.Size).ToArray());
             Assert.Equal(new[] { "http://m/A2", "http://m/A1", "http://m/B1", "http://m/B2" }, links.ConvertAll(l => l.UrlDetail).ToArray());
             Assert.Equal(new[] { true, false, true, false }, links.ConvertAll(l => l.SelectedDownload).ToArray());
             Assert.Equal("http://m/B1", links[2].UrlDownload);

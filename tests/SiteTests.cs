@@ -106,6 +106,7 @@ namespace FileListDownloader.Tests
             download.ProgressChanged += progress;
             ManualResetEvent done = new ManualResetEvent(false);
             download.Complete += delegate { done.Set(); };
+            download.Error += delegate { done.Set(); };
             download.Start();
             Assert.True(done.WaitOne(30000));
             return download;
@@ -136,8 +137,16 @@ namespace FileListDownloader.Tests
             Download(url, Path.Combine(folder, "given.zip"), 0, null, true, null);
             Assert.Equal(Served(url), File.ReadAllBytes(Path.Combine(folder, "Hsb_Alpha.zip")));
 
+            Download(url, "bare.zip", 0, null, false, null);
+            Assert.Equal(Served(url), File.ReadAllBytes(Path.Combine(folder, "bare.zip")));
+
             DownloadClient missing = Download(url + ".missing", file + ".missing", 0, delegate { error = true; }, false, null);
-            Assert.True(error && missing.IsError && missing.IsCompleted);
+            Thread.Sleep(1000);
+            Assert.True(error && missing.IsError && !missing.IsCompleted);
+
+            DownloadClient queued = new DownloadClient(null, null, null, url, file, 0, null);
+            queued.Cancel();
+            Assert.True(queued.IsCancelled);
         }
 
         [Fact]

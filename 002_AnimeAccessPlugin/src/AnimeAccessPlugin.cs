@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FileListDownloader.Library;
+using System.Web;
 using System.Windows.Forms;
 
 namespace AnimeAccessPlugin
@@ -200,16 +201,16 @@ namespace AnimeAccessPlugin
 
         public String GetTitle(String urldetail)
         {
-            //http://www.anime-access.com/view/X2030E06
+            //http://www.anime-access.com/view/X2030E06 or /download/3/X2030E06: the id is the last segment
             String[] token =urldetail.Split(new Char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            return token[2];
+            return token[token.Length - 1];
         }
 
         public override string GetLoginPostString(string pageData, params string[] strings)
         {
-            // The values are inserted as they are, without URL encoding. The first argument is the
-            // user name and the second is the password.
-            return String.Format("username={0}&password={1}", strings[0], strings[1]);
+            // The values are URL-encoded for the form body. The first argument is the user name and
+            // the second is the password.
+            return String.Format("username={0}&password={1}", HttpUtility.UrlEncode(strings[0]), HttpUtility.UrlEncode(strings[1]));
         }
 
         public override string GetLoginUrl()

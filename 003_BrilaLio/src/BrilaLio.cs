@@ -87,13 +87,14 @@ namespace BrilaLio
                             // Url encoded name.
                             int index = url.LastIndexOf("/");
                             // Only the last path segment is encoded, so the directory slashes stay
-                            // intact. For example, "/animeDownload/x/a b.mkv" becomes
-                            // "/animeDownload/x/a+b.mkv", because UrlEncode turns spaces into '+'.
+                            // intact. It is unescaped first, so a name that the page already encodes
+                            // is not encoded twice. For example, "/animeDownload/x/a b.mkv" and
+                            // "/animeDownload/x/a%20b.mkv" both become "/animeDownload/x/a%20b.mkv".
                             string filename = url.Substring(index + 1);
-                            filename = HttpUtility.UrlEncode(filename);
-                            // The encoded name is joined back with a single "/", so the prefix up
-                            // to the last slash is kept unchanged.
-                            url = url.Substring(0, index) + "/" + filename;
+                            filename = Uri.EscapeDataString(Uri.UnescapeDataString(filename));
+                            // The encoded name is joined back after the prefix up to and including
+                            // the last slash, which is kept unchanged; an empty url stays empty.
+                            url = url.Substring(0, index + 1) + filename;
 
                             ret.Add(new DownloadDetail()
                             {

@@ -44,9 +44,9 @@ namespace HsbSitez {
                     List<DownloadDetail> partlist = new List<DownloadDetail>();
 
                     foreach (string url in urls) {
-                        // Sizes are paired with urls by position. If a box has fewer size matches
-                        // than url matches, sizes[index] throws ArgumentOutOfRangeException.
-                        float size = GeneralLib.GetFloatFromObject(sizes[index]);
+                        // Sizes are paired with urls by position. A url past the last size match
+                        // gets size 0.
+                        float size = index < sizes.Count ? GeneralLib.GetFloatFromObject(sizes[index]) : 0;
                         partlist.Add(new DownloadDetail {
                             CurrentUrl = currentUrl,
                             Title = title,

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-
+using System.Web;
 using System.Windows.Forms;
 using System.Drawing;
 
@@ -87,12 +87,12 @@ namespace FileListDownloader.Library
         }
 
         /// <summary>
-        /// strings[0] and strings[1] fill the username and password fields, and fewer than two
-        /// values throws IndexOutOfRangeException. pageData is ignored here.
+        /// strings[0] and strings[1] fill the username and password fields, URL-encoded, and fewer
+        /// than two values throws IndexOutOfRangeException. pageData is ignored here.
         /// </summary>
         public virtual string GetLoginPostString(string pageData, params string[] strings)
         {
-            return string.Format("username={0}&password={1}", strings[0], strings[1]);
+            return string.Format("username={0}&password={1}", HttpUtility.UrlEncode(strings[0]), HttpUtility.UrlEncode(strings[1]));
         }
 
         /// <summary>

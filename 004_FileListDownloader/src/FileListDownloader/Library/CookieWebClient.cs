@@ -116,16 +116,18 @@ namespace FileListDownloader.Library
                 request.UserAgent = _IphoneUserAgent;
                 request.Credentials = CredentialCache.DefaultCredentials;
 
-                WebResponse objResponse = request.GetResponse();
-                string status = ((HttpWebResponse)objResponse).StatusDescription;
+                using (WebResponse objResponse = request.GetResponse())
+                {
+                    string status = ((HttpWebResponse)objResponse).StatusDescription;
 
-                Stream resStream = objResponse.GetResponseStream();
-                StreamReader responseReader = new StreamReader(resStream);
-                string reply = responseReader.ReadToEnd();
-                responseReader.Close();
-                resStream.Close();
-                objResponse.Close();
-                return reply;
+                    Stream resStream = objResponse.GetResponseStream();
+                    StreamReader responseReader = new StreamReader(resStream);
+                    string reply = responseReader.ReadToEnd();
+                    responseReader.Close();
+                    resStream.Close();
+                    objResponse.Close();
+                    return reply;
+                }
             }
             catch
             {
@@ -142,7 +144,7 @@ namespace FileListDownloader.Library
                 HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(_Url);
                 if (Proxy != null)
                     objRequest.Proxy = Proxy;
-                byte[] objPayload = System.Text.Encoding.ASCII.GetBytes(poststring);
+                byte[] objPayload = System.Text.Encoding.UTF8.GetBytes(poststring);
                 objRequest.CookieContainer = _cookies;
                 objRequest.UserAgent = _IphoneUserAgent;
                 objRequest.Method = "POST";
@@ -155,16 +157,18 @@ namespace FileListDownloader.Library
                 postreqstream.Close();
 
 
-                WebResponse objResponse = objRequest.GetResponse();
-                string status = ((HttpWebResponse)objResponse).StatusDescription;
+                using (WebResponse objResponse = objRequest.GetResponse())
+                {
+                    string status = ((HttpWebResponse)objResponse).StatusDescription;
 
-                Stream responseStream = objResponse.GetResponseStream();
-                StreamReader responseReader = new StreamReader(responseStream);
-                string objResult = responseReader.ReadToEnd();
-                responseReader.Close();
-                responseStream.Close();
-                objResponse.Close();
-                return objResult;
+                    Stream responseStream = objResponse.GetResponseStream();
+                    StreamReader responseReader = new StreamReader(responseStream);
+                    string objResult = responseReader.ReadToEnd();
+                    responseReader.Close();
+                    responseStream.Close();
+                    objResponse.Close();
+                    return objResult;
+                }
             }
             catch
             {
@@ -183,7 +187,7 @@ namespace FileListDownloader.Library
                 if (Proxy != null)
                     objRequest.Proxy = Proxy;
 
-                byte[] objPayload = System.Text.Encoding.ASCII.GetBytes(poststring);
+                byte[] objPayload = System.Text.Encoding.UTF8.GetBytes(poststring);
                 objRequest.CookieContainer = _cookies;
                 objRequest.UserAgent = _IphoneUserAgent;
                 objRequest.Method = "POST";
@@ -196,18 +200,20 @@ namespace FileListDownloader.Library
                 postRequeststream.Close();
 
 
-                WebResponse objResponse = objRequest.GetResponse();
-                string status = ((HttpWebResponse)objResponse).StatusDescription;
+                using (WebResponse objResponse = objRequest.GetResponse())
+                {
+                    string status = ((HttpWebResponse)objResponse).StatusDescription;
 
 
-                Stream responseStream = objResponse.GetResponseStream();
-                StreamReader responseReader = new StreamReader(responseStream);
-                string objResult = responseReader.ReadToEnd();
-                reply = objResult;
-                responseReader.Close();
-                responseStream.Close();
-                objResponse.Close();
-                return _cookies;
+                    Stream responseStream = objResponse.GetResponseStream();
+                    StreamReader responseReader = new StreamReader(responseStream);
+                    string objResult = responseReader.ReadToEnd();
+                    reply = objResult;
+                    responseReader.Close();
+                    responseStream.Close();
+                    objResponse.Close();
+                    return _cookies;
+                }
             }
             catch
             {

@@ -190,9 +190,12 @@ namespace FileListDownloader.Library
         /// </summary>
         public void Cancel()
         {
-            // Calling this before Start fails because the worker is created only in Start;
-            // cancellation takes effect after the current chunk is written.
-            _backgroundWorker.CancelAsync();
+            // Before Start there is no worker, so the client is marked and reported cancelled at
+            // once; otherwise cancellation takes effect after the current chunk is written.
+            if (null == _backgroundWorker)
+                OnCancelled();
+            else
+                _backgroundWorker.CancelAsync();
         }
 
         #endregion 公共方法
@@ -223,9 +226,8 @@ namespace FileListDownloader.Library
             {
                
                 httpRequest = WebRequest.Create(args[1].ToString()) as HttpWebRequest;
-                // -1 means no timeout, so a stalled server blocks this worker until the response
-                // arrives or fails.
-                httpRequest.Timeout = -1;
+                // A server that sends no response within 100 seconds fails the download.
+                httpRequest.Timeout = 100000;
                 httpRequest.ContentType = "Application";
                 httpRequest.CookieContainer = (CookieContainer)args[0];
                 // A nonzero offset asks for bytes from that position on, so ContentLength below is
@@ -266,14 +268,14 @@ namespace FileListDownloader.Library
                 //目录
                 if (!string.IsNullOrEmpty((string)args[6]))
                 {
-                    // The directory is created when missing, but the file path is not combined
-                    // with it, so the file lands in this folder only if the path already points
-                    // there.
+                    // The directory is created when missing, and a bare file name is put in it; a
+                    // path with a folder of its own is kept as it is.
                     if (!System.IO.Directory.Exists(args[6].ToString()))
                     {
                         System.IO.Directory.CreateDirectory(args[6].ToString());
                     }
-                
+                    if (string.IsNullOrEmpty(System.IO.Path.GetDirectoryName(Path)))
+                        Path = System.IO.Path.Combine(args[6].ToString(), Path);
                 }
 
                 // An offset of 0 truncates any existing file; any other offset appends, so the
@@ -312,8 +314,7 @@ namespace FileListDownloader.Library
             catch (Exception ee)
             {
                 // Errors are caught here, so the worker never sees them; OnError runs on the
-                // background thread and the worker then still completes normally, which also
-                // raises Complete.
+                // background thread, and the worker then completes without raising Complete.
                 Console.Write(ee.Message);
                 OnError();
             }
@@ -348,12 +349,12 @@ namespace FileListDownloader.Library
         private  void WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Raised on the UI thread that started the worker; exceptions from DoWork never reach
-            // here because DoWork catches them.
+            // here because DoWork catches them and raises Error instead of Complete.
             if (e.Error != null)
                 throw new Exception("Operation cancelled!", e.Error);
             if (e.Cancelled)
                 OnCancelled();
-            else
+            else if (!IsError)
                 OnComplete();
         }
        

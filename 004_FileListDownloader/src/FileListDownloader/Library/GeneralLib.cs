@@ -229,13 +229,15 @@ namespace FileListDownloader.Library
         /// </summary>
         public static byte[] ReadFully(String filename)
         {
-            FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            BinaryReader br = new BinaryReader(fs);
-            byte[] buff = br.ReadBytes((int)fs.Length);
-            br.Close();
-            fs.Close();
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
+            {
+                BinaryReader br = new BinaryReader(fs);
+                byte[] buff = br.ReadBytes((int)fs.Length);
+                br.Close();
+                fs.Close();
 
-            return buff;
+                return buff;
+            }
         }
 
         /// <summary>
@@ -295,9 +297,11 @@ namespace FileListDownloader.Library
                 if (File.Exists(filename))
                     File.Delete(filename);
 
-                StreamWriter sw = new StreamWriter(filename, false);
-                sw.Write(filecontent);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(filename, false))
+                {
+                    sw.Write(filecontent);
+                    sw.Close();
+                }
 
                 return string.Empty;
             }

@@ -72,7 +72,7 @@ namespace FileListDownloader.Library
             if (count == -1)
                 return string.Empty;
 
-            int count2 = tagData.IndexOf(end, count);
+            int count2 = tagData.IndexOf(end, count + start.Length);
             if (count2 == -1)
                 return string.Empty;
 

@@ -49,7 +49,7 @@ namespace FileListDownloader.Library
             if (indexOfStart == -1)
                 return replyCollection;
 
-            int indexOfEnd = tagData.IndexOf(end, indexOfStart);
+            int indexOfEnd = tagData.IndexOf(end, indexOfStart + start.Length);
             if (indexOfEnd == -1)
                 return replyCollection;
 
@@ -63,7 +63,7 @@ namespace FileListDownloader.Library
                 indexOfStart = tagData.IndexOf(start, indexOfStart + 1);
                 if (indexOfStart == -1)
                     break;
-                indexOfEnd = tagData.IndexOf(end, indexOfStart);
+                indexOfEnd = tagData.IndexOf(end, indexOfStart + start.Length);
                 if (indexOfEnd == -1)
                     break;
             }
@@ -208,20 +208,26 @@ namespace FileListDownloader.Library
             index = index + (endCh.Length+3) - 1;
 
             int indexofStart2 = indexofStart;
+            // Tags of this name still open: each piece up to a closing tag adds its opening tags
+            // and closes one.
+            int open = 0;
             while (true)
             {
                 string workingData = pageData.Substring(indexofStart2, index - indexofStart2 + 1);
-                string[] arr = workingData.Split("<" + endCh);
+                string[] arr = workingData.Split(new string[] { "<" + endCh }, StringSplitOptions.None);
                 int count = 0;
                 if (arr != null) count = arr.Length;
 
-                if (count == -1 || count==1)
+                open += count - 2;
+                if (open == 0)
                     return index;
 
                 indexofStart2 = index + 1;
                 if (index + 1 >= pageData.Length)
                     return index;
                 index = pageData.IndexOf("</" + endCh + ">", index);
+                if (index == -1)
+                    return -1;
                 index = index + (endCh.Length + 3) - 1;
 
             }

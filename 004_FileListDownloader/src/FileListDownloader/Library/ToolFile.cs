@@ -7,13 +7,12 @@ namespace FileListDownloader.Library
     public class ToolFile
     {
         /// <summary>
-        /// FileMode.Open with no FileAccess asks for read/write access, so read-only files and
-        /// files held open for writing elsewhere fail to open. The encoding comes from a byte order
-        /// mark, or UTF-8 if there is none.
+        /// The file is opened for reading only, so read-only files can be read. The encoding comes
+        /// from a byte order mark, or UTF-8 if there is none.
         /// </summary>
         public static string ReadFullyString(string _fname)
         {
-            FileStream fs = new FileStream(_fname, FileMode.Open);
+            FileStream fs = new FileStream(_fname, FileMode.Open, FileAccess.Read);
             StreamReader sr = new StreamReader(fs);
             string s = sr.ReadToEnd();
             sr.Close();
@@ -26,7 +25,7 @@ namespace FileListDownloader.Library
         /// </summary>
         public static byte[] ReadFully(string _fname)
         {
-            FileStream fs = new FileStream(_fname, FileMode.Open);
+            FileStream fs = new FileStream(_fname, FileMode.Open, FileAccess.Read);
 
             byte[] buff = ReadFully(fs, 0);
             fs.Close();

@@ -34,11 +34,13 @@ namespace FileListDownloader.Library
 
 	    public static void SerializeToFile<T>(string filename, T objectToSerialize)
 	    {
-	        Stream stream = File.Open(filename, FileMode.Create);
-	        BinaryFormatter formatter = new BinaryFormatter();
+	        using (Stream stream = File.Open(filename, FileMode.Create))
+	        {
+	            BinaryFormatter formatter = new BinaryFormatter();
 	
-	        formatter.Serialize(stream, objectToSerialize);
-	        stream.Close();
+	            formatter.Serialize(stream, objectToSerialize);
+	            stream.Close();
+	        }
 	    }
 	
 	    public static T DeserializeFromFile<T>(string filename) where T : class
