@@ -165,13 +165,14 @@ namespace FileListDownloader.Tests
                 "<b>Original Url: </b> \t&nbsp; http://m/{0}1<BR><b>Filesize: </b>  \t&nbsp; &nbsp; &nbsp;  &nbsp;  &nbsp;{1} M.B.<BR>" +
                 "<b>Original Url: </b> \t&nbsp; http://m/{0}2<BR><b>Filesize: </b>  \t&nbsp; &nbsp; &nbsp;  &nbsp;  &nbsp;{2} M.B.<BR></div>";
             List<DownloadDetail> links = Level(new HsbSitez.HsbSitez(), string.Format(box, "A", 10, 20) + string.Format(box, "B", 40, 30), 0, null);
-            List<DownloadDetail> unsized = Level(new HsbSitez.HsbSitez(), string.Format(box, "C", 50, 60).Replace("60 M.B.", "?"), 0, null);
-            Assert.Equal(new[] { 50f, 0f }, unsized.ConvertAll(l => l.Size).ToArray());
             Assert.Equal(new[] { "http://m/A2", "http://m/A1", "http://m/B1", "http://m/B2" }, links.ConvertAll(l => l.UrlDetail).ToArray());
             Assert.Equal(new[] { true, false, true, false }, links.ConvertAll(l => l.SelectedDownload).ToArray());
             Assert.Equal("http://m/B1", links[2].UrlDownload);
             Assert.Equal("B", links[2].Title);
             Assert.Equal(40f, links[2].Size);
+
+            List<DownloadDetail> unsized = Level(new HsbSitez.HsbSitez(), string.Format(box, "C", 50, 60).Replace("60 M.B.", "?"), 0, null);
+            Assert.Equal(new[] { 50f, 0f }, unsized.ConvertAll(l => l.Size).ToArray());
         }
 
         [Fact]

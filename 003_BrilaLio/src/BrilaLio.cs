@@ -2,7 +2,6 @@ namespace BrilaLio
 {
     using System;
     using System.Collections.Generic;
-    using System.Web;
     using System.Windows.Forms;
     using System.Drawing;
     using FileListDownloader.Library;

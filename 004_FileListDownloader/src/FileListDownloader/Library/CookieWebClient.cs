@@ -125,7 +125,6 @@ namespace FileListDownloader.Library
                     string reply = responseReader.ReadToEnd();
                     responseReader.Close();
                     resStream.Close();
-                    objResponse.Close();
                     return reply;
                 }
             }
@@ -166,7 +165,6 @@ namespace FileListDownloader.Library
                     string objResult = responseReader.ReadToEnd();
                     responseReader.Close();
                     responseStream.Close();
-                    objResponse.Close();
                     return objResult;
                 }
             }
@@ -211,7 +209,6 @@ namespace FileListDownloader.Library
                     reply = objResult;
                     responseReader.Close();
                     responseStream.Close();
-                    objResponse.Close();
                     return _cookies;
                 }
             }

@@ -234,7 +234,6 @@ namespace FileListDownloader.Library
                 BinaryReader br = new BinaryReader(fs);
                 byte[] buff = br.ReadBytes((int)fs.Length);
                 br.Close();
-                fs.Close();
 
                 return buff;
             }
@@ -300,7 +299,6 @@ namespace FileListDownloader.Library
                 using (StreamWriter sw = new StreamWriter(filename, false))
                 {
                     sw.Write(filecontent);
-                    sw.Close();
                 }
 
                 return string.Empty;

@@ -39,7 +39,6 @@ namespace FileListDownloader.Library
 	            BinaryFormatter formatter = new BinaryFormatter();
 	
 	            formatter.Serialize(stream, objectToSerialize);
-	            stream.Close();
 	        }
 	    }
 	
