@@ -1,6 +1,6 @@
 /*
  * Stand-in for Windows' kernel32, which Linux lacks: only the three functions that
- * 004_FileListDownloader's Win32.cs imports, doing what Windows documents for the calls
+ * FileListDownloader.Library's Win32.cs imports, doing what Windows documents for the calls
  * that Tools makes. Mono maps "kernel32" and "kernel32.dll" here through
  * FileListDownloader.Library.dll.config, and passes strings as UTF-8 char*.
  * A backslash in a file name is a separator, as on Windows.
