@@ -30,18 +30,18 @@ namespace AnimeAccessPlugin
 
             if (level == 0) //Level 0 : extract video streaming links
             {
-                List<String> listTitle = TextUtil.GetTagWithAttributeContent(pageData, "download-link");
+                List<String> listLink = TextUtil.GetTagWithAttributeContent(pageData, "download-link");
                 
-                foreach (String title in listTitle)
+                foreach (String link in listLink)
                 {
-                    String tempTitle = TextUtil.StripHtml(title);
-                    List<String> listUrl = TextUtil.GetAttributeContentWithAttribute(title, "href=\"", "\"");
+                    String title = TextUtil.StripHtml(link);
+                    List<String> listUrl = TextUtil.GetAttributeContentWithAttribute(link, "href=\"", "\"");
                     if (listUrl.Count > 0)
                     {
                         listResult.Add(new DownloadDetail
                         {
                             CurrentUrl = currentUrl,
-                            Title = tempTitle,
+                            Title = title,
                             UrlDetail = listUrl[0],
                             UrlDownload = "",
                             Size = 0,
@@ -55,32 +55,32 @@ namespace AnimeAccessPlugin
             }
             else if (level == 1) //Level 1 : Subfolder Listing
             {
-                List<String> listTitle = TextUtil.GetTagWithAttributeContent(pageData, "c_h2");
+                List<String> listBlock = TextUtil.GetTagWithAttributeContent(pageData, "c_h2");
 
-                foreach (String title in listTitle)
+                foreach (String block in listBlock)
                 {
-                    List<String> listUrl = TextUtil.GetTagWithAttribute(title, "a href=\"");
-                    foreach (String url in listUrl)
+                    List<String> listLink = TextUtil.GetTagWithAttribute(block, "a href=\"");
+                    foreach (String link in listLink)
                     {
-                        String tempTitle = TextUtil.StripHtml(url);
-                        List<String> listUrl2 = TextUtil.GetAttributeContentWithAttribute(url, "href=\"", "\"");
+                        String title = TextUtil.StripHtml(link);
+                        List<String> listUrl = TextUtil.GetAttributeContentWithAttribute(link, "href=\"", "\"");
                         // The size is taken from the whole title block, so every link in the same
                         // block gets the same size. When no size is found, an empty string is
                         // passed to the number parser.
-                        List<String> listSize = TextUtil.GetTagContentFromStart(title, "Size: <b>", " MB</b>");
+                        List<String> listSize = TextUtil.GetTagContentFromStart(block, "Size: <b>", " MB</b>");
                         String size = "";
                         if (listSize.Count > 0)
                             size = listSize[0];
 
                         // Links ending in "/comment" point to comment pages, not to files, so they
                         // are left out.
-                        if (listUrl2.Count > 0 && !listUrl2[0].EndsWith("/comment"))
+                        if (listUrl.Count > 0 && !listUrl[0].EndsWith("/comment"))
                         {
                             listResult.Add(new DownloadDetail
                             {
                                 CurrentUrl = currentUrl,
-                                Title = tempTitle,
-                                UrlDetail = listUrl2[0],
+                                Title = title,
+                                UrlDetail = listUrl[0],
                                 UrlDownload = "",
                                 Size = GeneralLib.GetFloatFromObject(size),
                                 Crawl = false,
@@ -112,8 +112,8 @@ namespace AnimeAccessPlugin
 
                 // Only the first "Download File" tag is used. Its href serves as both the detail
                 // URL and the direct download URL.
-                List<String> listTitle = TextUtil.GetTagWithAttribute(pageData, "Download File");
-                if (listTitle.Count > 0)
+                List<String> listLink = TextUtil.GetTagWithAttribute(pageData, "Download File");
+                if (listLink.Count > 0)
                 {
                     // The size is the last "( ... MB)" match found in the page.
                     List<String> listSize = TextUtil.GetTagContentFromEnd(pageData, "(", " MB)");
@@ -121,17 +121,16 @@ namespace AnimeAccessPlugin
                     if(listSize.Count>0)
                         size = listSize[0];
 
-                    List<String> listUrl2 = TextUtil.GetAttributeContentWithAttribute(listTitle[0], "href=\"", "\"");
-                    if (listUrl2.Count > 0)
+                    List<String> listUrl = TextUtil.GetAttributeContentWithAttribute(listLink[0], "href=\"", "\"");
+                    if (listUrl.Count > 0)
                     {
-                        DownloadDetail dt;
-                        listResult.Add(dt = new DownloadDetail
+                        listResult.Add(new DownloadDetail
                         {
                             CurrentUrl = currentUrl,
                             Title = parent.Title,
-                            UrlDetail = listUrl2[0],
+                            UrlDetail = listUrl[0],
                             Size = GeneralLib.GetFloatFromObject(size),
-                            UrlDownload = listUrl2[0],
+                            UrlDownload = listUrl[0],
                             Crawl = false,
                             SelectedDownload = false,
                             Directory = GetTitle(parent.UrlDetail)
@@ -170,10 +169,10 @@ namespace AnimeAccessPlugin
                         List<string> sourcediv = TextUtil.GetTagWithAttributeContent(pageData, "background: url(/img/delete.png)");
                         if (sourcediv.Count > 0)
                         {
-                            List<String> rettime = TextUtil.GetTagContentFromStart(sourcediv[0], "<span style=\"font-size: 18px\">", "</span> minutes");
+                            List<String> listMinute = TextUtil.GetTagContentFromStart(sourcediv[0], "<span style=\"font-size: 18px\">", "</span> minutes");
                             string minuteleft = string.Empty;
-                            if (rettime.Count > 0)
-                                minuteleft = rettime[0];
+                            if (listMinute.Count > 0)
+                                minuteleft = listMinute[0];
                             reason = "Please wait for " + minuteleft + " minutes before you can download";
                             // If the minutes cannot be read, the last activity stays at
                             // DateTime.MinValue and the account counts as available right away.
@@ -255,20 +254,20 @@ namespace AnimeAccessPlugin
         {
             if (tn is TreeNode)
             {
-                TreeNode atn = (TreeNode)tn;
+                TreeNode node = (TreeNode)tn;
                 if (level == 0) //level 0 : streaming link
                 {
-                    atn.Text = current.Title;
+                    node.Text = current.Title;
                 }
                 else if (level == 1) //level 1 : subfolder listing
                 {
                     // The text shows the size in MB before the title and the detail URL, and the
                     // red or black colour shows whether the entry is selected.
-                    atn.Text = "(" + current.Size + " MB) " + current.Title + " (" + current.UrlDetail + ")";
+                    node.Text = "(" + current.Size + " MB) " + current.Title + " (" + current.UrlDetail + ")";
                     if (current.SelectedDownload)
-                        FormatSelected(atn);
+                        FormatSelected(node);
                     else
-                        FormatUnSelected(atn);
+                        FormatUnSelected(node);
                 }
             }
 
@@ -278,8 +277,8 @@ namespace AnimeAccessPlugin
         {
             if (tn is TreeNode)
             {
-                TreeNode atn = (TreeNode)tn;
-                atn.ForeColor = System.Drawing.Color.Red;
+                TreeNode node = (TreeNode)tn;
+                node.ForeColor = System.Drawing.Color.Red;
             }
         }
 
@@ -287,8 +286,8 @@ namespace AnimeAccessPlugin
         {
             if (tn is TreeNode)
             {
-                TreeNode atn = (TreeNode)tn;
-                atn.ForeColor = System.Drawing.Color.Black;
+                TreeNode node = (TreeNode)tn;
+                node.ForeColor = System.Drawing.Color.Black;
             }
         }
 
@@ -324,8 +323,7 @@ namespace AnimeAccessPlugin
             // account is free yet.
             foreach (LoginDetail dt in listUsers.Values)
             {
-                TimeSpan ts = DateTime.Now - dt.LastActivity;
-                if (ts.TotalMinutes > 15)
+                if ((DateTime.Now - dt.LastActivity).TotalMinutes > 15)
                     return dt;
             }
             return null;
@@ -346,33 +344,32 @@ namespace AnimeAccessPlugin
 
         public override string GetSubtitle(string filename)
         {
-            String a = String.Empty;
-            String b = String.Empty;
+            String requiredSeparatorBegin = String.Empty;
+            String requiredSeparatorEnd = String.Empty;
             
             // Only names that start with a square or round bracket carry a tag. Any other name
             // gives an empty string.
             if (filename.StartsWith("["))
             {
-                a = "[";
-                b = "]";
+                requiredSeparatorBegin = "[";
+                requiredSeparatorEnd = "]";
             }
             else if (filename.StartsWith("("))
             {
-                a = "(";
-                b = ")";
+                requiredSeparatorBegin = "(";
+                requiredSeparatorEnd = ")";
             }
 
-            if (String.IsNullOrEmpty(a) || String.IsNullOrEmpty(b))
+            if (String.IsNullOrEmpty(requiredSeparatorBegin) || String.IsNullOrEmpty(requiredSeparatorEnd))
                 return String.Empty;
 
             // The first closing bracket ends the tag. For "[Group] Title.mkv" the result is
             // "Group". A name without a closing bracket gives an empty string.
-            int startloc = filename.IndexOf(b);
-            if (startloc == -1)
+            int endIndex = filename.IndexOf(requiredSeparatorEnd);
+            if (endIndex == -1)
                 return string.Empty;
-            string result = filename.Substring(1, startloc - 1);
 
-            return result;
+            return filename.Substring(1, endIndex - 1);
         }
 
         public override string ResolveEncryptedLink(string url)

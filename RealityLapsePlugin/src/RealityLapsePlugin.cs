@@ -77,12 +77,10 @@ namespace RealityLapsePlugin
                     {
                         string title = TextUtil.StripHtml(detailfile);
                         List<string> suburls = TextUtil.GetAttributeContentWithAttribute(detailfile, "href=\"", "\"");
-                        // The detail page gives no size, so every file entry is recorded with size
-                        // 0.
-                        string sz = "0";
 
                         // Both UrlDetail and UrlDownload are set to the same href, and these file
-                        // entries start unselected, unlike the level 0 entries.
+                        // entries start unselected, unlike the level 0 entries. The detail page gives
+                        // no size, so every file entry is recorded with size 0.
                         listDownloadDetails.Add(
                             new DownloadDetail
                                  {
@@ -90,7 +88,7 @@ namespace RealityLapsePlugin
                                      Title = title,
                                      UrlDetail = suburls[0],
                                      UrlDownload = suburls[0],
-                                     Size = GeneralLib.GetFloatFromObject(sz),
+                                     Size = 0f,
                                      Crawl = false,
                                      SelectedDownload = false,
                                      Directory = "",
@@ -109,9 +107,8 @@ namespace RealityLapsePlugin
 
         public String GetTitle(String urldetail)
         {
-            String s = urldetail;
-            var sin = s.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            return sin[2];
+            var segments = urldetail.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            return segments[2];
         }
 
         public override String GetLoginPostString(String pageData, params String[] strings)
@@ -160,19 +157,19 @@ namespace RealityLapsePlugin
             // relabelled.
             if (tn is TreeNode)
             {
-                TreeNode ntn = (TreeNode)tn;
+                TreeNode node = (TreeNode)tn;
 
                 if (level == 0)
                 {
                     // Entries built by GetLevel at level 0 carry size 0, so this text reads "(0
                     // MB) ...".
-                    ntn.Text = "(" + current.Size.ToString() + " MB) "
+                    node.Text = "(" + current.Size.ToString() + " MB) "
                                 + current.Title + " (" + current.UrlDetail + ")";
 
                     if (current.SelectedDownload)
-                        FormatSelected(ntn);
+                        FormatSelected(node);
                     else
-                        FormatUnSelected(ntn);
+                        FormatUnSelected(node);
                 }
             }
         }
@@ -181,8 +178,8 @@ namespace RealityLapsePlugin
         {
             if (tn is TreeNode)
             {
-                TreeNode ntn = (TreeNode)tn;
-                ntn.ForeColor = Color.Red;
+                TreeNode node = (TreeNode)tn;
+                node.ForeColor = Color.Red;
             }
         }
 
@@ -190,8 +187,8 @@ namespace RealityLapsePlugin
         {
             if (tn is TreeNode)
             {
-                TreeNode ntn = (TreeNode)tn;
-                ntn.ForeColor = Color.Black;
+                TreeNode node = (TreeNode)tn;
+                node.ForeColor = Color.Black;
             }
         }
 
@@ -233,14 +230,13 @@ namespace RealityLapsePlugin
                 return String.Empty;
 
             // The first closing mark is used, even if more follow later in the name.
-            Int32 lastIndex = filename.IndexOf(requiredSeparatorEnd);
-            if (lastIndex == -1)
+            Int32 endIndex = filename.IndexOf(requiredSeparatorEnd);
+            if (endIndex == -1)
                 return String.Empty;
 
             // Skips the opening bracket and stops before the first closing one, so "[Sub] a.mkv"
-            // gives lastIndex 4 and Substring(1, 3) returns "Sub"; "[]x" returns an empty string.
-            String sub = filename.Substring(1, lastIndex - 1);
-            return sub;
+            // gives endIndex 4 and Substring(1, 3) returns "Sub"; "[]x" returns an empty string.
+            return filename.Substring(1, endIndex - 1);
         }
 
         public override string ResolveEncryptedLink(string url)
