@@ -12,18 +12,18 @@ namespace FileListDownloader.Library
     /// </summary>
     public class BasePlugin
     {
-        private string plgname;
+        private string pluginName;
         private int downloadLinkLevel;
         private bool crawlLevelNeedLogin;
         private bool downloadLevelNeedLogin;
         private ProxyMode proxy;
-        private int overridemax;
+        private int overrideMaxParallel;
         private bool replaceFilename;
 
         public string PluginName
         {
-            get { return plgname; }
-            set { plgname = value; }
+            get { return pluginName; }
+            set { pluginName = value; }
         }
 
         public int DownloadLinkLevel
@@ -52,8 +52,8 @@ namespace FileListDownloader.Library
 
         public int OverrideMaxParallel
         {
-            get { return overridemax; }
-            set { overridemax = value; }
+            get { return overrideMaxParallel; }
+            set { overrideMaxParallel = value; }
         }
 
         public bool ReplaceFilename
@@ -135,15 +135,15 @@ namespace FileListDownloader.Library
         {
             if (tn is TreeNode)
             {
-                TreeNode tn2 = (TreeNode)tn;
+                TreeNode node = (TreeNode)tn;
 
                 if (level == 0)
                 {
-                    tn2.Text = current.Title + "(" + current.UrlDetail + ")";
+                    node.Text = current.Title + "(" + current.UrlDetail + ")";
                 }
                 else if (level == 1)
                 {
-                    tn2.Text = current.UrlDownload;
+                    node.Text = current.UrlDownload;
                 }
             }
         }
@@ -155,8 +155,8 @@ namespace FileListDownloader.Library
         {
             if (tn is TreeNode)
             {
-                TreeNode tn2 = (TreeNode)tn;
-                tn2.ForeColor = Color.Red;
+                TreeNode node = (TreeNode)tn;
+                node.ForeColor = Color.Red;
             }
         }
 
@@ -164,8 +164,8 @@ namespace FileListDownloader.Library
         {
             if (tn is TreeNode)
             {
-                TreeNode tn2 = (TreeNode)tn;
-                tn2.ForeColor = Color.Black;
+                TreeNode node = (TreeNode)tn;
+                node.ForeColor = Color.Black;
             }
         }
 

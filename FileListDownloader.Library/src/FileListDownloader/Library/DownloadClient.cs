@@ -254,7 +254,7 @@ namespace FileListDownloader.Library
                 httpStream = httpResponse.GetResponseStream();
                 
                 //实例化文件流        
-                string Path = args[2].ToString();
+                string path = args[2].ToString();
                 // When the flag is set, the given path's file name is replaced with the one from the
                 // final response URI, after any redirects, in the same folder; an empty name keeps
                 // the given path.
@@ -262,7 +262,7 @@ namespace FileListDownloader.Library
                 {
                     string name = System.IO.Path.GetFileName(httpResponse.ResponseUri.ToString());
                     if (!string.IsNullOrEmpty(name))
-                        Path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), name);
+                        path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), name);
                 }
 
                 //目录
@@ -274,16 +274,16 @@ namespace FileListDownloader.Library
                     {
                         System.IO.Directory.CreateDirectory(args[6].ToString());
                     }
-                    if (string.IsNullOrEmpty(System.IO.Path.GetDirectoryName(Path)))
-                        Path = System.IO.Path.Combine(args[6].ToString(), Path);
+                    if (string.IsNullOrEmpty(System.IO.Path.GetDirectoryName(path)))
+                        path = System.IO.Path.Combine(args[6].ToString(), path);
                 }
 
                 // An offset of 0 truncates any existing file; any other offset appends, so the
                 // existing file length is expected to match the offset.
                 if ((int)args[3] == 0)
-                    stream = new FileStream(Path, FileMode.Create, FileAccess.Write, FileShare.None);
+                    stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
                 else
-                    stream = new FileStream(Path, FileMode.Append, FileAccess.Write, FileShare.None);
+                    stream = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.None);
 
                 //从web请求读取的实际字节数
                 int realLength =0;
@@ -321,7 +321,6 @@ namespace FileListDownloader.Library
             finally
             {
                 //关闭释放资源
-                if (null != httpRequest) httpRequest = null;
                 // The response is closed before its stream; the local file is closed last in every
                 // path, including cancellation and errors.
                 if (null != httpResponse) httpResponse.Close();
@@ -413,9 +412,9 @@ namespace FileListDownloader.Library
     public class DownloadStatusEventArgs : EventArgs
     {
         #region 构造方法
-        public DownloadStatusEventArgs(DownloadClient detail)
+        public DownloadStatusEventArgs(DownloadClient client)
         {
-            DownloadClient = detail;
+            DownloadClient = client;
         }
         #endregion 构造方法
 

@@ -68,15 +68,15 @@ namespace FileListDownloader.Library
         /// </summary>
         public static string GetTagContentFromStart(string tagData, string start, string end)
         {
-            int count = tagData.IndexOf(start);
-            if (count == -1)
+            int startIndex = tagData.IndexOf(start);
+            if (startIndex == -1)
                 return string.Empty;
 
-            int count2 = tagData.IndexOf(end, count + start.Length);
-            if (count2 == -1)
+            int endIndex = tagData.IndexOf(end, startIndex + start.Length);
+            if (endIndex == -1)
                 return string.Empty;
 
-            return tagData.Substring(count + start.Length, count2 - count - start.Length);
+            return tagData.Substring(startIndex + start.Length, endIndex - startIndex - start.Length);
         }
 
         /// <summary>
@@ -85,16 +85,16 @@ namespace FileListDownloader.Library
         /// </summary>
         public static string GetTagContentFromEnd(string tagData, string start, string end)
         {
-            int count = tagData.IndexOf(end, 0);
-            if (count == -1)
+            int endIndex = tagData.IndexOf(end, 0);
+            if (endIndex == -1)
                 return string.Empty;
 
-            string subdata = tagData.Substring(0, count);
-            int count2 = subdata.LastIndexOf(start);
-            if (count2 == -1)
+            string subdata = tagData.Substring(0, endIndex);
+            int startIndex = subdata.LastIndexOf(start);
+            if (startIndex == -1)
                 return string.Empty;
 
-            return tagData.Substring(count2 + start.Length, count - count2 - start.Length);
+            return tagData.Substring(startIndex + start.Length, endIndex - startIndex - start.Length);
         }
 
         /// <summary>
@@ -105,21 +105,21 @@ namespace FileListDownloader.Library
         {
             List<string> result = new List<string>();
 
-            int i = tagData.IndexOf(startTag, 0);
+            int startIndex = tagData.IndexOf(startTag, 0);
 
-            while (i != -1)
+            while (startIndex != -1)
             {
-                int k = tagData.IndexOf(endTag, i + startTag.Length);
+                int endIndex = tagData.IndexOf(endTag, startIndex + startTag.Length);
 
-                if (k != -1)
-                    result.Add(tagData.Substring(i + startTag.Length, k - i - startTag.Length));
+                if (endIndex != -1)
+                    result.Add(tagData.Substring(startIndex + startTag.Length, endIndex - startIndex - startTag.Length));
                 else
                     break;
 
-                if (i + 1 >= tagData.Length)
+                if (startIndex + 1 >= tagData.Length)
                     break;
 
-                i = tagData.IndexOf(startTag, i + 1);
+                startIndex = tagData.IndexOf(startTag, startIndex + 1);
             }
 
             return result;
@@ -168,23 +168,21 @@ namespace FileListDownloader.Library
         /// </summary>
         protected static int GetStartCharFromPosition(string pageData, int position, char startCh, char endCh, bool insideQuote)
         {
-            int start = 0;
+            int index = position;
             int count = 1;
 
-            start = position;
-
-            while (start >= 0)
+            while (index >= 0)
             {
-                if ((pageData[start] == startCh) && (!insideQuote))
+                if ((pageData[index] == startCh) && (!insideQuote))
                 {
                     count--;
                     if (count == 0)
-                        return start;
+                        return index;
                 }
-                else if (pageData[start] == '"')
+                else if (pageData[index] == '"')
                     insideQuote = !insideQuote;
 
-                start--;
+                index--;
             }
 
             return -1;
@@ -196,28 +194,26 @@ namespace FileListDownloader.Library
         /// </summary>
         protected static int GetEndCharFromPosition(string pageData, int position, char startCh, char endCh, bool insideQuote)
         {
-            int start = 0;
+            int index = position;
             int count = 1;
 
-            start = position;
-
-            while (start < pageData.Length)
+            while (index < pageData.Length)
             {
-                if ((pageData[start] == endCh) && (!insideQuote))
+                if ((pageData[index] == endCh) && (!insideQuote))
                 {
                     count--;
                     if (count == 0)
-                        return start;
+                        return index;
                 }
 
-                if ((pageData[start] == startCh) && (!insideQuote))
+                if ((pageData[index] == startCh) && (!insideQuote))
                 {
                     count++;
                 }
-                else if (pageData[start] == '"')
+                else if (pageData[index] == '"')
                     insideQuote = !insideQuote;
 
-                start++;
+                index++;
             }
 
             return -1;

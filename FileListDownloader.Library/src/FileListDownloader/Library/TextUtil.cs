@@ -134,7 +134,7 @@ namespace FileListDownloader.Library
             if (indexofAttribute == -1)
                 return string.Empty;
 
-            string endTagName = string.Empty;
+            string endTagName;
             int indexOfStart = GetStartCharFromPosition(pageData, indexofAttribute, '<', false, out endTagName);
             if (indexOfStart == -1)
                 return string.Empty;
@@ -151,7 +151,7 @@ namespace FileListDownloader.Library
             if (indexofAttribute == -1)
                 return string.Empty;
 
-            string endTagName = string.Empty;
+            string endTagName;
             int indexOfStart = GetStartCharFromPosition(pageData, indexofAttribute, '<', true, out endTagName);
             if (indexOfStart == -1)
                 return string.Empty;
@@ -200,21 +200,21 @@ namespace FileListDownloader.Library
             return -1;
         }
 
-        static protected int GetEndCharFromPosition(string pageData, int indexofStart, string endCh)
+        static protected int GetEndCharFromPosition(string pageData, int indexofStart, string tagName)
         {
-            int index = pageData.IndexOf("</" + endCh + ">", indexofStart);
+            int index = pageData.IndexOf("</" + tagName + ">", indexofStart);
             if (index == -1)
                 return -1;
-            index = index + (endCh.Length+3) - 1;
+            index = index + (tagName.Length+3) - 1;
 
-            int indexofStart2 = indexofStart;
+            int indexOfPiece = indexofStart;
             // Tags of this name still open: each piece up to a closing tag adds its opening tags
             // and closes one.
             int open = 0;
             while (true)
             {
-                string workingData = pageData.Substring(indexofStart2, index - indexofStart2 + 1);
-                string[] arr = workingData.Split(new string[] { "<" + endCh }, StringSplitOptions.None);
+                string workingData = pageData.Substring(indexOfPiece, index - indexOfPiece + 1);
+                string[] arr = workingData.Split(new string[] { "<" + tagName }, StringSplitOptions.None);
                 int count = 0;
                 if (arr != null) count = arr.Length;
 
@@ -222,13 +222,13 @@ namespace FileListDownloader.Library
                 if (open == 0)
                     return index;
 
-                indexofStart2 = index + 1;
+                indexOfPiece = index + 1;
                 if (index + 1 >= pageData.Length)
                     return index;
-                index = pageData.IndexOf("</" + endCh + ">", index);
+                index = pageData.IndexOf("</" + tagName + ">", index);
                 if (index == -1)
                     return -1;
-                index = index + (endCh.Length + 3) - 1;
+                index = index + (tagName.Length + 3) - 1;
 
             }
         }

@@ -21,15 +21,15 @@ namespace FileListDownloader.Library
             stm.Position = 0L;
             BinaryFormatter bf = new BinaryFormatter();
 
-            T loginDetailCollection = null;
+            T result = null;
             try
             {
-                loginDetailCollection = (T)bf.Deserialize(stm);
+                result = (T)bf.Deserialize(stm);
             }
             catch
             {
             }
-            return loginDetailCollection;
+            return result;
         }
 
 	    public static void SerializeToFile<T>(string filename, T objectToSerialize)
@@ -44,14 +44,14 @@ namespace FileListDownloader.Library
 	
 	    public static T DeserializeFromFile<T>(string filename) where T : class
 	    {
-	        T objectToSerialize = null;
+	        T result = null;
 	
 	        Stream stream = File.Open(filename, FileMode.Open);
 	        BinaryFormatter formatter = new BinaryFormatter();
 	
 	        try
 	        {
-	            objectToSerialize = (T)formatter.Deserialize(stream);
+	            result = (T)formatter.Deserialize(stream);
 	        }
 	        catch
 	        {
@@ -59,7 +59,7 @@ namespace FileListDownloader.Library
 	
 	        stream.Close();
 	
-	        return objectToSerialize;
+	        return result;
 	    }
     }
 }

@@ -43,17 +43,17 @@ namespace FolderListDownloader.Library
         {
             fullpath = GetPathNameFix(fullpath);
 
-            int idx = LastIndexOf(fullpath, '/', lastPathCount);
-            int idx2 = LastIndexOf(fullpath, '\\', lastPathCount);
+            int slashIdx = LastIndexOf(fullpath, '/', lastPathCount);
+            int backslashIdx = LastIndexOf(fullpath, '\\', lastPathCount);
 
-            int j = idx;
-            if (idx2 > idx)
-                j = idx2;
+            int idx = slashIdx;
+            if (backslashIdx > slashIdx)
+                idx = backslashIdx;
 
-            if (j == fullpath.Length - 1)
+            if (idx == fullpath.Length - 1)
                 return string.Empty;
 
-            return fullpath.Substring(j + 1);
+            return fullpath.Substring(idx + 1);
         }
 
         /// <summary>
