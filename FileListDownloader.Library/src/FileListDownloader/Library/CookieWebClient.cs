@@ -118,8 +118,6 @@ namespace FileListDownloader.Library
 
                 using (WebResponse objResponse = request.GetResponse())
                 {
-                    string status = ((HttpWebResponse)objResponse).StatusDescription;
-
                     Stream resStream = objResponse.GetResponseStream();
                     StreamReader responseReader = new StreamReader(resStream);
                     string reply = responseReader.ReadToEnd();
@@ -158,8 +156,6 @@ namespace FileListDownloader.Library
 
                 using (WebResponse objResponse = objRequest.GetResponse())
                 {
-                    string status = ((HttpWebResponse)objResponse).StatusDescription;
-
                     Stream responseStream = objResponse.GetResponseStream();
                     StreamReader responseReader = new StreamReader(responseStream);
                     string objResult = responseReader.ReadToEnd();
@@ -200,13 +196,9 @@ namespace FileListDownloader.Library
 
                 using (WebResponse objResponse = objRequest.GetResponse())
                 {
-                    string status = ((HttpWebResponse)objResponse).StatusDescription;
-
-
                     Stream responseStream = objResponse.GetResponseStream();
                     StreamReader responseReader = new StreamReader(responseStream);
-                    string objResult = responseReader.ReadToEnd();
-                    reply = objResult;
+                    reply = responseReader.ReadToEnd();
                     responseReader.Close();
                     responseStream.Close();
                     return _cookies;

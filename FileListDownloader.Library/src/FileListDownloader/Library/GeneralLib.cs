@@ -51,7 +51,7 @@ namespace FileListDownloader.Library
             if (IsNull(obj) || !(obj is DateTime))
                 return " not available ";
 
-            return (((DateTime)obj).ToString());
+            return ((DateTime)obj).ToString();
         }
 
         /// <summary>
@@ -259,9 +259,7 @@ namespace FileListDownloader.Library
 
         public static Assembly LoadAssemblyFromFile(string filename)
         {
-            byte[] binaries = ReadFully(filename);
-
-            return LoadAssemblyFromBinaries(binaries);
+            return LoadAssemblyFromBinaries(ReadFully(filename));
         }
 
         /// <summary>

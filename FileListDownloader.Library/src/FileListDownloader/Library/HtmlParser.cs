@@ -24,9 +24,7 @@ namespace FileListDownloader.Library
         /// </summary>
         public IList<string> GetInsideLiningTag(string startTag, string endTag, int endLoop, int maxlimit)
         {
-            int idx = -1;
-
-            idx = _Data.IndexOf(startTag, StringComparison.CurrentCultureIgnoreCase);
+            int idx = _Data.IndexOf(startTag, StringComparison.CurrentCultureIgnoreCase);
             IList<string> rt = new List<string>();
 
             int iterate = 0;
@@ -62,9 +60,7 @@ namespace FileListDownloader.Library
         /// </summary>
         public IList<string> GetInsideLiningTagFromBehind(string startTag, string endTag, int startLoop, int maxlimit)
         {
-            int idx = -1;
-
-            idx = _Data.IndexOf(endTag, StringComparison.CurrentCultureIgnoreCase);
+            int idx = _Data.IndexOf(endTag, StringComparison.CurrentCultureIgnoreCase);
             IList<string> rt = new List<string>();
 
             int iterate = 0;

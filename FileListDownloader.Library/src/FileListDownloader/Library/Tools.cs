@@ -68,31 +68,28 @@ namespace FileListDownloader.Library
         public static string GetModulePath()
         {
             string fileName = GetModuleFileName();
-            string path = Path.GetDirectoryName(fileName) + "\\";
-            return path;
+            return Path.GetDirectoryName(fileName) + "\\";
         }
 
         //获取当前应用程序名称，返回全名
         public static string GetModuleName()
         {
             string fileName = GetModuleFileName();
-            string name = Path.GetFileName(fileName);
-            return name;
+            return Path.GetFileName(fileName);
         }
 
         //获取当前应用程序名称，不含扩展名
         public static string GetModuleShortName()
         {
             string fileName = GetModuleFileName();
-            string name = Path.GetFileNameWithoutExtension(fileName);
-            return name;
+            return Path.GetFileNameWithoutExtension(fileName);
         }
 
         //获取当前应用程序文件名
         public static string GetModuleFileName()
         {
             StringBuilder sb = new StringBuilder(1000);
-            int len = Win32.GetModuleFileName(0, sb, sb.Capacity);
+            Win32.GetModuleFileName(0, sb, sb.Capacity);
             string moduleName = sb.ToString();
 	        moduleName = moduleName.Replace(".vshost", "");
             return moduleName;
@@ -105,9 +102,8 @@ namespace FileListDownloader.Library
         public static string GetDateString()
         {
             DateTime t = DateTime.Now;
-            string ret = String.Format("{0:0000}{1:00}{2:00}",
+            return String.Format("{0:0000}{1:00}{2:00}",
                                 t.Year, t.Month, t.Day);
-            return ret;
         }
 
         /// <summary>
@@ -117,9 +113,8 @@ namespace FileListDownloader.Library
         public static string GetTimeString()
         {
             DateTime t = DateTime.Now;
-            string ret = String.Format("{0:00}:{1:00}:{2:00}.{3:000}",
+            return String.Format("{0:00}:{1:00}:{2:00}.{3:000}",
                                 t.Hour, t.Minute, t.Second, t.Millisecond);
-            return ret;
         }
 
         /// <summary>
@@ -129,9 +124,8 @@ namespace FileListDownloader.Library
         public static string GetTimeStringShort()
         {
             DateTime t = DateTime.Now;
-            string ret = String.Format("{0:00}:{1:00}:{2:00}",
+            return String.Format("{0:00}:{1:00}:{2:00}",
                                 t.Hour, t.Minute, t.Second);
-            return ret;
         }
 
         /// <summary>
@@ -140,8 +134,7 @@ namespace FileListDownloader.Library
         /// <returns>日期时间YYYYMMDD HH:MM:SS.NNN</returns>
         public static string GetDateTimeString()
         {
-            string s = GetDateString() + " " + GetTimeString();
-            return s;
+            return GetDateString() + " " + GetTimeString();
         }
 
         /// <summary>
@@ -150,10 +143,9 @@ namespace FileListDownloader.Library
         /// <returns>出错日志文件名</returns>
         public static string GetErrorLogFileName()
         {
-            string logFileName = GetModulePath()
+            return GetModulePath()
                                 + GetModuleShortName() + "_error_"
                                 + GetDateString() + ".log";
-            return logFileName;
         }
 
         /// <summary>
@@ -162,10 +154,9 @@ namespace FileListDownloader.Library
         /// <returns>正常日志文件名</returns>
         public static string GetNormalLogFileName()
         {
-            string logFileName = GetModulePath()
+            return GetModulePath()
                                 + GetModuleShortName() + "_normal_"
                                 + GetDateString() + ".log";
-            return logFileName;
         }
 
         //缺省的初始化文件
@@ -189,8 +180,7 @@ namespace FileListDownloader.Library
             StringBuilder val = new StringBuilder(1000);
             Win32.GetPrivateProfileString(section, key, defVal, 
                 val,val.Capacity, profileName);
-            string ret = val.ToString();
-            return ret;
+            return val.ToString();
         }
 
         //读缺省的初始化文件中的某个字段
@@ -224,8 +214,7 @@ namespace FileListDownloader.Library
         //如果缺省的初始化文件不存在，则询问为真
         public static bool ProfileExist()
         {
-            bool ret = System.IO.File.Exists(GetDefaultIniFileName());
-            return ret;
+            return System.IO.File.Exists(GetDefaultIniFileName());
         }
 
         //保存某个控件组上的所有Text控件的值到初始化文件
@@ -339,11 +328,10 @@ namespace FileListDownloader.Library
 		public static void ExecDosCmd(string cmd)
 		{
 			//创建一个指向可以执行的文件完整路径的System.Diagnostics.ProcessStartInfo实例
-			string arg = String.Format("/C \"{0}\"",cmd);
 			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo();
 			start.FileName = "cmd.exe";
 
-			start.Arguments = arg;
+			start.Arguments = String.Format("/C \"{0}\"",cmd);
 			start.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 
 			System.Diagnostics.Process.Start(start);
